@@ -215,5 +215,12 @@ namespace MassMailing.WPF
 
             return attachments;
         }
+
+        private List<Recipient> RetrieveRecipients()
+        {
+            if (this.txtToFile.Text == DEFAULT_FILE_PATH_TEXT) { return new List<Recipient>(); }
+
+            return Recipient.LoadRecipients(this.txtToFile.Text);
+        }
     }
 }
