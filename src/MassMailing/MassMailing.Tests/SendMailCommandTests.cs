@@ -81,7 +81,7 @@ namespace MassMailing.Tests
 			var server = new SmtpServer.SmtpServer(options, serviceProvider);
 			using (var cancellation = new CancellationTokenSource())
 			{
-				var serverTask = server.StartAsync(cancellation.Token);
+				server.StartAsync(cancellation.Token);
 				var recipient = new Recipient { Name = "Doe, Jane", EmailAddress = "jane@example.com" };
 
 				var (sent, completed) = Execute(port, recipient, Message());
