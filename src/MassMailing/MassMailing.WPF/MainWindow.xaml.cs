@@ -17,6 +17,7 @@ namespace MassMailing.WPF
     public partial class MainWindow : Window
     {
         public const string DEFAULT_FILE_PATH_TEXT = "File Path Displayed Here";
+        public const string DEFAULT_ATTACHMENT_PATH_TEXT = "Attachment File Path Displayed Here";
 
         private int _attachments = 0; // This is used ensure names are unique when creating controls.  Do not decrement.
 
@@ -40,7 +41,7 @@ namespace MassMailing.WPF
             txt.TextWrapping = TextWrapping.NoWrap;
             txt.Margin = new Thickness(5);
             txt.Width = 379.554;
-            txt.Text = "Attachment File Path Displayed Here";
+            txt.Text = DEFAULT_ATTACHMENT_PATH_TEXT;
             txt.IsReadOnly = true;
             txt.IsReadOnlyCaretVisible = true;
             spnl.Children.Add(txt);
@@ -208,7 +209,7 @@ namespace MassMailing.WPF
                 var txtAttachment = spnlAttachment.Children.OfType<TextBox>().Where(x => x.Name.StartsWith("txtAttachment")).SingleOrDefault();
                 if (txtAttachment == null) { continue; }
                 
-                if (string.IsNullOrWhiteSpace(txtAttachment.Text)) { continue; }
+                if (string.IsNullOrWhiteSpace(txtAttachment.Text) || txtAttachment.Text == DEFAULT_ATTACHMENT_PATH_TEXT) { continue; }
 
                 attachments.Add(txtAttachment.Text);
             }
