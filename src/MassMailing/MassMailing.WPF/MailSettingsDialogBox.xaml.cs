@@ -89,7 +89,7 @@ namespace MassMailing.WPF
 		{
 			var separator = new Separator();
 			separator.Name = "separator" + _smtpSettingsNumber;
-			separator.Height = 5; ;
+			separator.Height = 5;
 			spnlSMTPSettings.Children.Add(separator);
 			spnlSMTPSettings.RegisterName(separator.Name, separator);
 
