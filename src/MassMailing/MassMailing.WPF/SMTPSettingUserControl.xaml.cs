@@ -60,7 +60,7 @@ namespace MassMailing.WPF
 			get
 			{
 				int result;
-				var converted = int.TryParse(txtMaximumEmailsSent.Text, out result);
+				var converted = int.TryParse(txtMaximumSentEmails.Text, out result);
 				if (!converted)
 				{
 					return null;
@@ -70,7 +70,7 @@ namespace MassMailing.WPF
 			}
 			set
 			{
-				txtMaximumEmailsSent.Text = value == null ? string.Empty : value.ToString();
+				txtMaximumSentEmails.Text = value == null ? string.Empty : value.ToString();
 			}
 		}
 
